@@ -1,5 +1,5 @@
 using System;
-using System.Diagnostics;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using CitySim.Simulation.Core;
 using CitySim.Simulation.Region;
 using UnityEngine;
@@ -148,7 +148,7 @@ namespace CitySim
             // about 440.
             _orbit.MaxDistance = _terrain.Width * 1.4f;
             _orbit.SnapTo(new Vector3(_terrain.Width / 2f, 0f, _terrain.Height / 2f - 20f),
-                          yaw: 0f, pitch: 52f, distance: _terrain.Width * 0.86f);
+                          yaw: 0f, pitch: 52f, dist: _terrain.Width * 0.86f);
             // A rebuild clears the selection, so Escape has nothing to fly back from on the new
             // island.
             _selected = -1;
@@ -165,7 +165,7 @@ namespace CitySim
             // Clamped at 0 so a plot over water is viewed from the sea surface, not the seabed.
             c.y = Mathf.Max(0f, _field.HeightAt(c.x, c.z));
             // Smooth fly-in, then hold at a view you could found a city from
-            _orbit.FlyTo(c, yaw: 0f, pitch: 62f, distance: _options.PlotSize * 0.95f, 1.4f);
+            _orbit.FlyTo(c, yaw: 0f, pitch: 62f, dist: _options.PlotSize * 0.95f, 1.4f);
             // Overwritten by the next rebuild or left as is after Escape.
             _status = $"{_plots.PlotName(index)}: free. Founding and the city view come in a later step.";
         }
@@ -181,7 +181,7 @@ namespace CitySim
             {
                 _selected = -1;
                 _orbit.FlyTo(new Vector3(_terrain.Width / 2f, 0f, _terrain.Height / 2f - 20f),
-                             yaw: 0f, pitch: 52f, distance: _terrain.Width * 0.86f, 1.2f);
+                             yaw: 0f, pitch: 52f, dist: _terrain.Width * 0.86f, 1.2f);
             }
         }
 
