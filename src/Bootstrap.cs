@@ -61,9 +61,8 @@ namespace CitySim
             {
                 if (args[i] == "-seed")
                 {
-                    // On a parse failure TryParse writes 0 into Seed rather than keeping the
-                    // default, so "-seed abc" builds island 0.
-                    ulong.TryParse(args[i + 1], out Seed);
+                    // A value that does not parse keeps the default.
+                    if (ulong.TryParse(args[i + 1], out var seed)) Seed = seed;
                 }
             }
         }

@@ -178,9 +178,8 @@ namespace CitySim
             const float e = 1f;
             float hL = HeightAt(x - e, z), hR = HeightAt(x + e, z);
             float hD = HeightAt(x, z - e), hU = HeightAt(x, z + e);
-            // Central differences over 2 m; the y term 4e is twice the usual 2e, which makes the
-            // normals point more upward.
-            return new Vector3(hL - hR, 2f * e * 2f, hD - hU).normalized;
+            // Central differences over 2 m, so the y term is 2e.
+            return new Vector3(hL - hR, 2f * e, hD - hU).normalized;
         }
 
         public byte WaterClassAt(float x, float z)

@@ -32,5 +32,11 @@ namespace CitySim.Tests
             Assert.Matches(@"Plot \d+: free\. Founding and the city view come in a later step\.", output);
             Assert.Contains("No key Foo", output);
         }
+
+        [Fact]
+        public void ASeedThatDoesNotParseLeavesTheDefault()
+        {
+            Assert.Contains("Island 20261011 ready", Play("-seed abc", ""));
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using CitySim.Simulation.Region;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -244,6 +245,24 @@ namespace CitySim.Tests
             View.Near(new Vector3(0f, 90f, 0f), b.RegionCamera.transform.rotation.eulerAngles);
             Assert.Same(Camera.main, b.RegionCamera);
             Assert.Same(View.Find<ForestRenderer>("Forest"), b.Forest);
+        }
+
+        [Fact]
+        public void NormalAtIsTheSurfaceNormalOnASlope()
+        {
+            // A ramp rising 0.75 m a metre along x, wholly under the sea so the field adds no relief:
+            // a slope of about 37 degrees.
+            const int n = 64;
+            var t = new RegionTerrain
+            {
+                Width = n, Height = n, SeaLevel = 1000, Heights = new float[(n + 1) * (n + 1)],
+                Water = Enumerable.Repeat(RegionTerrain.Sea, n * n).ToArray(), Trees = new bool[n * n],
+            };
+            for (int i = 0; i < t.Heights.Length; i++) t.Heights[i] = i % (n + 1) * 0.75f / RegionHeightField.LevelHeight;
+
+            var normal = new RegionHeightField(t).NormalAt(32f, 32f);
+
+            View.Near(new Vector3(-0.6f, 0.8f, 0f), normal, 0.001f);
         }
     }
 }
