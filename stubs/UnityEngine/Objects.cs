@@ -171,8 +171,6 @@ namespace UnityEngine
         public CameraClearFlags clearFlags;
         public bool allowMSAA;
 
-        public int pixelWidth => ScreenWidth;
-        public int pixelHeight => ScreenHeight;
         public float aspect => ScreenWidth / (float)ScreenHeight;
 
         /// <summary>The first enabled camera on an active game object tagged MainCamera.</summary>
