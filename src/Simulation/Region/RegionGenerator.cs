@@ -127,8 +127,10 @@ namespace CitySim.Simulation.Region
             int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
             float fx = x - x0, fy = y - y0;
             fx = fx * fx * (3f - 2f * fx); fy = fy * fy * (3f - 2f * fy);
-            float a = Lattice(x0, y0, salt) + (Lattice(x0 + 1, y0, salt) - Lattice(x0, y0, salt)) * fx;
-            float b = Lattice(x0, y0 + 1, salt) + (Lattice(x0 + 1, y0 + 1, salt) - Lattice(x0, y0 + 1, salt)) * fx;
+            float v00 = Lattice(x0, y0, salt), v10 = Lattice(x0 + 1, y0, salt);
+            float v01 = Lattice(x0, y0 + 1, salt), v11 = Lattice(x0 + 1, y0 + 1, salt);
+            float a = v00 + (v10 - v00) * fx;
+            float b = v01 + (v11 - v01) * fx;
             return a + (b - a) * fy;
         }
 
