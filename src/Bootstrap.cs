@@ -26,6 +26,7 @@ namespace CitySim
         private string _status = "";
         private PlotOverlay _plots;
         private int _selected = -1;
+        private Material _water;
 
         private void Start()
         {
@@ -72,6 +73,8 @@ namespace CitySim
             // Destroy is deferred to the end of the frame, so the old world and the new one both
             // exist for this frame.
             if (_world != null) Destroy(_world);
+            // The runtime water material and its depth map are not freed with the world.
+            if (_water != null) { Destroy(_water.GetTexture("_DepthMap")); Destroy(_water); }
             Seed = seed;
 
             var tableAsset = Resources.Load<TextAsset>("data/region/terrain.json");
@@ -117,7 +120,7 @@ namespace CitySim
             sea.transform.localScale = new Vector3(_terrain.Width * 2f, 1f, _terrain.Width * 2f);
             var mr = sea.GetComponent<MeshRenderer>();
             // Per-instance copy of the water material carries the depth map.
-            var wmat = new Material(Resources.Load<Material>("Materials/Water")) { name = "Water (runtime)" };
+            var wmat = _water = new Material(Resources.Load<Material>("Materials/Water")) { name = "Water (runtime)" };
             // The 3.2 here must match _MaxDepth below and the depth scale in IslandBuilder.Ground,
             // or the shore reveal and the baked seabed colours drift apart.
             wmat.SetTexture("_DepthMap", IslandBuilder.BakeDepthMap(_field, 3.2f));
