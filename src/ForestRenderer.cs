@@ -69,9 +69,9 @@ namespace CitySim
                         // Trees are dropped below height 0.25 and on slopes steeper than about 37
                         // degrees (normal y < 0.8).
                         if (h < 0.25f || hf.NormalAt(wx, wz).y < 0.80f) continue;
-                        // Height is divided by 1.6, the level height, giving levels; above roughly
+                        // Height is divided by the level height, giving levels; above roughly
                         // 8.5 levels (6.5 to 10.5 with jitter) a tree becomes a conifer.
-                        bool conifer = h / 1.6f >
+                        bool conifer = h / RegionHeightField.LevelHeight >
                                        8.5f + (float)(rng.NextDouble() - 0.5) * 4f;
                         float s = (conifer ? 0.85f : 0.80f) + (float)rng.NextDouble() * 0.7f;
                         if (k != 0) s *= 0.80f;           // the rest of the copse is a bit smaller

@@ -25,7 +25,7 @@ namespace CitySim
             mat.SetTexture("_Control", BakeControlMap(hf));
             mat.SetTexture("_AlbedoArr", Resources.Load<Texture2DArray>("Terrain/TerrainAlbedo"));
             mat.SetTexture("_NormalArr", Resources.Load<Texture2DArray>("Terrain/TerrainNormal"));
-            mat.SetFloat("_LevelHeight", 1.6f);
+            mat.SetFloat("_LevelHeight", RegionHeightField.LevelHeight);
             mat.SetVector("_RegionSize", new Vector4(hf.RegionWidth, hf.RegionDepth, 0f, 0f));
 
             int NX = hf.NX, NZ = hf.NZ;
