@@ -62,14 +62,14 @@ namespace CitySim
                 _v.Add(baseCentre + new Vector3(0f, height, 0f));
                 _c.Add(new Color(color.r * 1.15f, color.g * 1.15f, color.b * 1.15f, 1.0f));
                 // The centre of the base caps the underside; its alpha of 0.3 makes it darkest.
-                int islandCentre = _v.Count;
+                int centre = _v.Count;
                 _v.Add(baseCentre);
                 _c.Add(new Color(color.r, color.g, color.b, 0.3f));
                 for (int i = 0; i < sides; i++)
                 {
                     int a0 = start + i, a1 = start + (i + 1) % sides;
                     _t.Add(a0); _t.Add(apex);  _t.Add(a1);
-                    _t.Add(a0); _t.Add(a1);    _t.Add(islandCentre);
+                    _t.Add(a0); _t.Add(a1);    _t.Add(centre);
                 }
             }
 
@@ -107,11 +107,11 @@ namespace CitySim
                     };
                     for (int i = 0; i < tris.Count; i += 3)
                     {
-                        int a = tris[i], b = tris[i + 1], cI = tris[i + 2];
-                        int ab = mid(a, b), bc = mid(b, cI), ca = mid(cI, a);
+                        int a = tris[i], b = tris[i + 1], c = tris[i + 2];
+                        int ab = mid(a, b), bc = mid(b, c), ca = mid(c, a);
                         // Each triangle splits into four, so triangles go 20, then 80, then 320
                         // over the passes.
-                        nt.AddRange(new[] { a, ab, ca, b, bc, ab, cI, ca, bc, ab, bc, ca });
+                        nt.AddRange(new[] { a, ab, ca, b, bc, ab, c, ca, bc, ab, bc, ca });
                     }
                     tris = nt;
                 }
