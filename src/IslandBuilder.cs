@@ -206,9 +206,9 @@ namespace CitySim
 
             if (h < 0f)
             {
-                // Water class 2 is drawn as lake bed; any other class under water uses the sea
+                // Lake water is drawn as lake bed; any other class under water uses the sea
                 // colours.
-                bool lake = wc == 2;
+                bool lake = wc == RegionTerrain.Lake;
                 float depth = Mathf.Clamp01(-h / 3.2f);
                 var c = lake ? Color.Lerp(SeabedShallow * 0.8f, LakeBed, depth)
                              : Color.Lerp(SeabedShallow, SeabedDeep, Mathf.Sqrt(depth));

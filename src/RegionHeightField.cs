@@ -100,36 +100,36 @@ namespace CitySim
         {
             var heights = (float[])Y.Clone();
             Blur(heights, 3, 6);
-            var lee = new float[Y.Length];
+            var nearWater = new float[Y.Length];
             for (int z = 0; z < NZ; z++)
                 for (int x = 0; x < NX; x++)
                 {
-                    float open = 0f;
-                    // open becomes 1 when any water cell lies within 5 cells; the outer loop stops
+                    float near = 0f;
+                    // near becomes 1 when any water cell lies within 5 cells; the outer loop stops
                     // once it is found.
-                    for (int dz = -5; dz <= 5 && open == 0f; dz++)
+                    for (int dz = -5; dz <= 5 && near == 0f; dz++)
                         for (int dx = -5; dx <= 5; dx++)
                         {
                             int sx = Mathf.Clamp(x + dx, 0, t.Width - 1);
                             int sy = Mathf.Clamp(t.Height - (z + dz), 0, t.Height - 1);
                             // Water is indexed per cell (Width × Height), not per corner like
                             // Heights.
-                            if (t.Water[sy * t.Width + sx] != 0) { open = 1f; break; }
+                            if (t.Water[sy * t.Width + sx] != RegionTerrain.Land) { near = 1f; break; }
                         }
-                    lee[z * NX + x] = open;
+                    nearWater[z * NX + x] = near;
                 }
-            Blur(lee, 2, 3);                               // feather the edge
+            Blur(nearWater, 2, 3);                         // feather the edge
             for (int i = 0; i < Y.Length; i++)
-                Y[i] = Mathf.Lerp(heights[i], Y[i], Mathf.Clamp01(lee[i] * LevelHeight));
+                Y[i] = Mathf.Lerp(heights[i], Y[i], Mathf.Clamp01(nearWater[i] * LevelHeight));
         }
 
         /// <summary>
         /// A separable box blur: horizontal then vertical, with the window cut at the edges so
         /// border cells average fewer samples.
         /// </summary>
-        private void Blur(float[] Y, int passes, int radius)
+        private void Blur(float[] values, int passes, int radius)
         {
-            var tmp = new float[Y.Length];
+            var tmp = new float[values.Length];
             for (int pass = 0; pass < passes; pass++)
             {
                 for (int z = 0; z < NZ; z++)
@@ -140,7 +140,7 @@ namespace CitySim
                         {
                             int sx = x + dx;
                             if (sx < 0 || sx >= NX) continue;
-                            sum += Y[z * NX + sx]; n++;
+                            sum += values[z * NX + sx]; n++;
                         }
                         tmp[z * NX + x] = sum / n;
                     }
@@ -154,7 +154,7 @@ namespace CitySim
                             if (sz < 0 || sz >= NZ) continue;
                             sum += tmp[sz * NX + x]; n++;
                         }
-                        Y[z * NX + x] = sum / n;
+                        values[z * NX + x] = sum / n;
                     }
             }
         }
