@@ -52,10 +52,10 @@ namespace CitySim
             cam.clearFlags = CameraClearFlags.Skybox;
             cam.allowMSAA = true;       // Foliage alpha coverage wants MSAA
             // Requires the camera to be rendered by the Universal Render Pipeline.
-            var def = cam.GetUniversalAdditionalCameraData();
-            def.renderPostProcessing = true;
-            def.antialiasing = AntialiasingMode.SubpixelMorphologicalAntiAliasing;
-            def.antialiasingQuality = AntialiasingQuality.High;
+            var cameraData = cam.GetUniversalAdditionalCameraData();
+            cameraData.renderPostProcessing = true;
+            cameraData.antialiasing = AntialiasingMode.SubpixelMorphologicalAntiAliasing;
+            cameraData.antialiasingQuality = AntialiasingQuality.High;
 
             var volGo = new GameObject("Post Processing");
             var vol = volGo.AddComponent<Volume>();
