@@ -96,7 +96,7 @@ namespace CitySim
             _field = new RegionHeightField(_terrain);
 
             _world = new GameObject("World");
-            var island = CitySim.IslandBuilder.Build(_field, Resources.Load<Material>("Materials/Terrain"));
+            var island = IslandBuilder.Build(_field, Resources.Load<Material>("Materials/Terrain"));
             island.transform.SetParent(_world.transform, false);
 
             // Vegetation: instanced trees, bucketed per cell for culling.
@@ -115,7 +115,7 @@ namespace CitySim
             UnityEngine.Object.DestroyImmediate(sea.GetComponent<Collider>());
             sea.transform.SetParent(_world.transform, false);
             // Centred on the map; the plane is scaled by width on both axes, so for a 512-wide map
-            // the sea spans 20480 units and reaches well past the far clip.
+            // the sea spans 10240 units and reaches well past the far clip.
             sea.transform.position = new Vector3(_terrain.Width / 2f, 0f, _terrain.Height / 2f);
             sea.transform.localScale = new Vector3(_terrain.Width * 2f, 1f, _terrain.Width * 2f);
             var mr = sea.GetComponent<MeshRenderer>();
